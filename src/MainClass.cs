@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Reflection;
+using System.Resources;
+using Produire;
+using Produire.TypeModel;
+
+partial class MainClass
+{
+    private static ScriptEngine se;
+    public static Dictionary<string, Assembly> list = new Dictionary<string, Assembly>();
+
+    private static Assembly Resolve(object sender, ResolveEventArgs args)
+    {
+        string assemblyName = args.Name;
+        if (!list.ContainsKey(assemblyName))
+        {
+            // The name is marked as seen before loading, so a load that fails or recurses resolves
+            // to null instead of retrying. The result is stored under asm.FullName, so if that
+            // differs from the requested name this returns null.
+            list[assemblyName] = null;
+            try
+            {
+                // The requested display name is also the resource key; a missing entry or bad
+                // bytes lands in the empty catch and leaves the null mark.
+                Assembly asm = Assembly.Load((byte[])(rm.GetObject(assemblyName)));
+                list[asm.FullName] = asm;
+            }
+            catch
+            {
+            }
+        }
+
+        return list[assemblyName];
+    }
+
+    internal void RunCode(string[] args)
+    {
+        // 拡張アセンブリのインスタンス作成
+        list = PluginManager.GetResourceAssemblies(list);
+
+        // Assembly Resolver 解除
+        AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
+
+        // 基本拡張子の読みこみ
+        PluginManager.LoadBaseLibrary();
+
+        // 最上位スコープ
+        PluginManager animationManager = new PluginManager();
+        // Each key must match the FullName recorded in the static constructor exactly, or the
+        // indexer throws KeyNotFoundException.
+        animationManager.LoadAsStandard(list["utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Host.dll");
+        animationManager.LoadAsStandard(list["Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.Core.dll");
+        animationManager.LoadAsStandard(list["Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.WinControl.dll");
+        animationManager.LoadAsStandard(list["utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Control.dll");
+        animationManager.LoadAsStandard(list["Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.File.dll");
+        animationManager.LoadAsStandard(list["Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.PGraphics.dll");
+        // This library is keyed with a null public key token, unlike the others.
+        animationManager.LoadAsStandard(list["Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"], "Produire.WMP.dll");
+
+        Assembly asm = Assembly.GetEntryAssembly();
+
+        // メッセージノーティファイア名を取得
+        ScriptEngine.SetMessageNotifierName("Produire.CoreLibrary.WinFormMessageNotifier, Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11");
+
+        // スクリプトエンジンのインスタンス作成
+        se = new ScriptEngine();
+
+        ScriptEngine script = se;
+
+        // コマンドライン引数を渡す
+        script.ApplicationArguments = args;
+
+        // This is called before the script is loaded and run.
+        script.SetInvokeControl();
+
+        ProduireFile file = ProduireFile.Load(asm, "MID2BAR_2_6_0_trial", "MID2BAR_2_6_0_trial.rdrx");
+
+        // スクリプトファイルがなかった場合,ここでプログラムを終了させる
+        if (file == null)
+        {
+            return;
+        }
+
+        // Run receives animationManager, so the libraries registered above form the script's
+        // top-level scope.
+        script.Run(file, animationManager);
+    }
+
+    /// <summary>
+    /// The resource set is named by the tool, not by the runtime libraries it holds.
+    /// </summary>
+    static ResourceManager rm = new ResourceManager("MID2BAR_2_6_0_trial.PApplication", typeof(MainClass).Assembly);
+
+    static MainClass()
+    {
+        // This is hooked first so that a failure in the embedded loads below still reaches
+        // HandleException.
+        AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(HandleException);
+
+        Assembly asm;
+        
+        // These loads run before any Produire type is touched, so every name RunCode later looks
+        // up in list is already present.
+        asm=Assembly.Load((byte[])rm.GetObject("utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
+        list[asm.FullName] = asm;
+        asm=Assembly.Load((byte[])rm.GetObject("Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
+        list[asm.FullName] = asm;
+        asm=Assembly.Load((byte[])rm.GetObject("Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
+        list[asm.FullName] = asm;
+        asm=Assembly.Load((byte[])rm.GetObject("utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
+        list[asm.FullName] = asm;
+        asm=Assembly.Load((byte[])rm.GetObject("Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
+        list[asm.FullName] = asm;
+        asm=Assembly.Load((byte[])rm.GetObject("Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
+        list[asm.FullName] = asm;
+        asm=Assembly.Load((byte[])rm.GetObject("Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"));
+        list[asm.FullName] = asm;
+
+        // Assembly Resolver 登録
+        AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(Resolve);
+    }
+
+    /// <summary>
+    /// Windows Forms needs a single-threaded apartment on the main thread.
+    /// </summary>
+    [STAThread]
+    public static void Main(string[] a)
+    {
+        Application.EnableVisualStyles();
+        // This must come before any window is created, or Windows Forms throws.
+        Application.SetCompatibleTextRenderingDefault(false);
+
+        MainClass main = new MainClass();
+        main.RunCode(a);
+    }
+}

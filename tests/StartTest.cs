@@ -10,9 +10,8 @@ public class StartTest
     {
         string program = Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net48/MainClass.exe");
         Process process = Process.Start(new ProcessStartInfo("mono", program + " alpha beta") { RedirectStandardOutput = true });
-        string output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
 
-        Assert.Equal("Arguments: alpha, beta", output.Trim());
+        Assert.True(process.WaitForExit(60000));
+        Assert.Equal("Arguments: alpha, beta", process.StandardOutput.ReadToEnd().Trim());
     }
 }

@@ -47,17 +47,17 @@ partial class MainClass
         PluginManager.LoadBaseLibrary();
 
         // 最上位スコープ
-        PluginManager animationManager = new PluginManager();
+        PluginManager pluginManager = new PluginManager();
         // Each key must match the FullName recorded in the static constructor exactly, or the
         // indexer throws KeyNotFoundException.
-        animationManager.LoadAsStandard(list["utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Host.dll");
-        animationManager.LoadAsStandard(list["Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.Core.dll");
-        animationManager.LoadAsStandard(list["Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.WinControl.dll");
-        animationManager.LoadAsStandard(list["utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Control.dll");
-        animationManager.LoadAsStandard(list["Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.File.dll");
-        animationManager.LoadAsStandard(list["Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.PGraphics.dll");
+        pluginManager.LoadAsStandard(list["utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Host.dll");
+        pluginManager.LoadAsStandard(list["Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.Core.dll");
+        pluginManager.LoadAsStandard(list["Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.WinControl.dll");
+        pluginManager.LoadAsStandard(list["utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Control.dll");
+        pluginManager.LoadAsStandard(list["Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.File.dll");
+        pluginManager.LoadAsStandard(list["Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.PGraphics.dll");
         // This library is keyed with a null public key token, unlike the others.
-        animationManager.LoadAsStandard(list["Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"], "Produire.WMP.dll");
+        pluginManager.LoadAsStandard(list["Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"], "Produire.WMP.dll");
 
         Assembly asm = Assembly.GetEntryAssembly();
 
@@ -83,9 +83,9 @@ partial class MainClass
             return;
         }
 
-        // Run receives animationManager, so the libraries registered above form the script's
+        // Run receives pluginManager, so the libraries registered above form the script's
         // top-level scope.
-        script.Run(file, animationManager);
+        script.Run(file, pluginManager);
     }
 
     /// <summary>

@@ -126,13 +126,13 @@ partial class MainClass
     /// Windows Forms needs a single-threaded apartment on the main thread.
     /// </summary>
     [STAThread]
-    public static void Main(string[] a)
+    public static void Main(string[] args)
     {
         Application.EnableVisualStyles();
         // This must come before any window is created, or Windows Forms throws.
         Application.SetCompatibleTextRenderingDefault(false);
 
         MainClass main = new MainClass();
-        main.RunCode(a);
+        main.RunCode(args);
     }
 }

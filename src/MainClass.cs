@@ -59,23 +59,19 @@ partial class MainClass
         // This library is keyed with a null public key token, unlike the others.
         pluginManager.LoadAsStandard(list["Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"], "Produire.WMP.dll");
 
-        Assembly asm = Assembly.GetEntryAssembly();
-
         // メッセージノーティファイア名を取得
         ScriptEngine.SetMessageNotifierName("Produire.CoreLibrary.WinFormMessageNotifier, Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11");
 
         // スクリプトエンジンのインスタンス作成
         se = new ScriptEngine();
 
-        ScriptEngine script = se;
-
         // コマンドライン引数を渡す
-        script.ApplicationArguments = args;
+        se.ApplicationArguments = args;
 
         // This is called before the script is loaded and run.
-        script.SetInvokeControl();
+        se.SetInvokeControl();
 
-        ProduireFile file = ProduireFile.Load(asm, "MID2BAR_2_6_0_trial", "MID2BAR_2_6_0_trial.rdrx");
+        ProduireFile file = ProduireFile.Load(Assembly.GetEntryAssembly(), "MID2BAR_2_6_0_trial", "MID2BAR_2_6_0_trial.rdrx");
 
         // スクリプトファイルがなかった場合,ここでプログラムを終了させる
         if (file == null)
@@ -85,7 +81,7 @@ partial class MainClass
 
         // Run receives pluginManager, so the libraries registered above form the script's
         // top-level scope.
-        script.Run(file, pluginManager);
+        se.Run(file, pluginManager);
     }
 
     /// <summary>

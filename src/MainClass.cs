@@ -24,7 +24,7 @@ partial class MainClass
             {
                 // The requested display name is also the resource key; a missing entry or bad
                 // bytes lands in the empty catch and leaves the null mark.
-                Assembly asm = Assembly.Load((byte[])(rm.GetObject(assemblyName)));
+                Assembly asm = Assembly.Load((byte[])rm.GetObject(assemblyName));
                 list[asm.FullName] = asm;
             }
             catch
@@ -93,7 +93,7 @@ partial class MainClass
     {
         // This is hooked first so that a failure in the embedded loads below still reaches
         // HandleException.
-        AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(HandleException);
+        AppDomain.CurrentDomain.UnhandledException += HandleException;
 
         Assembly asm;
         
@@ -115,7 +115,7 @@ partial class MainClass
         list[asm.FullName] = asm;
 
         // Assembly Resolver 登録
-        AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(Resolve);
+        AppDomain.CurrentDomain.AssemblyResolve += Resolve;
     }
 
     /// <summary>

@@ -9,36 +9,36 @@ using Produire.TypeModel;
 partial class MainClass
 {
     private static ScriptEngine se;
-    public static Dictionary<string, Assembly> list = new Dictionary<string, Assembly>();
+    public static Dictionary<string, Assembly> assemblies = new Dictionary<string, Assembly>();
 
     private static Assembly Resolve(object sender, ResolveEventArgs args)
     {
         string assemblyName = args.Name;
-        if (!list.ContainsKey(assemblyName))
+        if (!assemblies.ContainsKey(assemblyName))
         {
             // The name is marked as seen before loading, so a load that fails or recurses resolves
             // to null instead of retrying. The result is stored under asm.FullName, so if that
             // differs from the requested name this returns null.
-            list[assemblyName] = null;
+            assemblies[assemblyName] = null;
             try
             {
                 // The requested display name is also the resource key; a missing entry or bad
                 // bytes lands in the empty catch and leaves the null mark.
                 Assembly asm = Assembly.Load((byte[])rm.GetObject(assemblyName));
-                list[asm.FullName] = asm;
+                assemblies[asm.FullName] = asm;
             }
             catch
             {
             }
         }
 
-        return list[assemblyName];
+        return assemblies[assemblyName];
     }
 
     internal void RunCode(string[] args)
     {
         // 拡張アセンブリのインスタンス作成
-        list = PluginManager.GetResourceAssemblies(list);
+        assemblies = PluginManager.GetResourceAssemblies(assemblies);
 
         // Assembly Resolver 解除
         AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
@@ -50,14 +50,14 @@ partial class MainClass
         PluginManager pluginManager = new PluginManager();
         // Each key must match the FullName recorded in the static constructor exactly, or the
         // indexer throws KeyNotFoundException.
-        pluginManager.LoadAsStandard(list["utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Host.dll");
-        pluginManager.LoadAsStandard(list["Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.Core.dll");
-        pluginManager.LoadAsStandard(list["Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.WinControl.dll");
-        pluginManager.LoadAsStandard(list["utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Control.dll");
-        pluginManager.LoadAsStandard(list["Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.File.dll");
-        pluginManager.LoadAsStandard(list["Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.PGraphics.dll");
+        pluginManager.LoadAsStandard(assemblies["utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Host.dll");
+        pluginManager.LoadAsStandard(assemblies["Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.Core.dll");
+        pluginManager.LoadAsStandard(assemblies["Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.WinControl.dll");
+        pluginManager.LoadAsStandard(assemblies["utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "utopiat.Control.dll");
+        pluginManager.LoadAsStandard(assemblies["Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.File.dll");
+        pluginManager.LoadAsStandard(assemblies["Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"], "Produire.PGraphics.dll");
         // This library is keyed with a null public key token, unlike the others.
-        pluginManager.LoadAsStandard(list["Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"], "Produire.WMP.dll");
+        pluginManager.LoadAsStandard(assemblies["Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"], "Produire.WMP.dll");
 
         // メッセージノーティファイア名を取得
         ScriptEngine.SetMessageNotifierName("Produire.CoreLibrary.WinFormMessageNotifier, Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11");
@@ -98,21 +98,21 @@ partial class MainClass
         Assembly asm;
         
         // These loads run before any Produire type is touched, so every name RunCode later looks
-        // up in list is already present.
+        // up in assemblies is already present.
         asm=Assembly.Load((byte[])rm.GetObject("utopiat.Host, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
         asm=Assembly.Load((byte[])rm.GetObject("Produire.Core, Version=0.1.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
         asm=Assembly.Load((byte[])rm.GetObject("Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
         asm=Assembly.Load((byte[])rm.GetObject("utopiat.Control, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
         asm=Assembly.Load((byte[])rm.GetObject("Produire.File, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
         asm=Assembly.Load((byte[])rm.GetObject("Produire.PGraphics, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
         asm=Assembly.Load((byte[])rm.GetObject("Produire.WMP, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"));
-        list[asm.FullName] = asm;
+        assemblies[asm.FullName] = asm;
 
         // Assembly Resolver 登録
         AppDomain.CurrentDomain.AssemblyResolve += Resolve;

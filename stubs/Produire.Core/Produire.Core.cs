@@ -29,9 +29,9 @@ namespace Produire
         internal readonly List<Assembly> Libraries = new List<Assembly>(baseLibraries);
 
         /// <summary>
-        /// Adds each library of the entry assembly's resource sets to list under its resource key.
+        /// Adds each library of the entry assembly's resource sets to assemblies under its resource key.
         /// </summary>
-        public static Dictionary<string, Assembly> GetResourceAssemblies(Dictionary<string, Assembly> list)
+        public static Dictionary<string, Assembly> GetResourceAssemblies(Dictionary<string, Assembly> assemblies)
         {
             Assembly entry = Assembly.GetEntryAssembly();
             foreach (string name in entry.GetManifestResourceNames().Where(n => n.EndsWith(".resources")))
@@ -47,12 +47,12 @@ namespace Produire
                         }
                         // A library that is loaded already is not loaded again.
                         string simpleName = new AssemblyName((string)resource.Key).Name;
-                        list[(string)resource.Key] = list.Values.FirstOrDefault(a => a != null && a.GetName().Name == simpleName)
+                        assemblies[(string)resource.Key] = assemblies.Values.FirstOrDefault(a => a != null && a.GetName().Name == simpleName)
                             ?? Assembly.Load(bytes);
                     }
                 }
             }
-            return list;
+            return assemblies;
         }
 
         public static void LoadBaseLibrary()
